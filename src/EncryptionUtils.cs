@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -28,8 +27,7 @@ namespace BelvaTro.Common.Encryption
             using (Aes aes = Aes.Create())
             {
                 aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
-                aes.IV = data.AsSpan(0, 16).ToArray();
-                return aes.DecryptCbc(data.AsSpan(16), aes.IV);
+                return aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16));
             }
         }
 

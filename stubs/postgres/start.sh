@@ -4,7 +4,7 @@
 # schema. BELVATRO_DB=Host=localhost;Username=postgres;Password=belvatro;Database=belvatro
 set -e
 cd "$(dirname "$0")"
-if ! command -v pg_ctlcluster >/dev/null; then
+if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
     apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
 version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
