@@ -2,8 +2,9 @@
 // which NuGet does not serve: it hands out the Database of a name, one PostgreSQL schema of the
 // database that the setting BELVATRO_DB points at. Only what src/ calls.
 using System;
+using System.Data;
+using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using Npgsql;
 
 namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 {
@@ -23,15 +24,14 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
         public T GetInstance<T>(string name) where T : Database
         {
             string schema = name.ToLowerInvariant();
-            using (NpgsqlConnection connection = new NpgsqlConnection(Environment.GetEnvironmentVariable("BELVATRO_DB")))
-            using (NpgsqlCommand command = new NpgsqlCommand("select count(*) from pg_namespace where nspname = @schema", connection))
+            Database database = new Database(schema);
+            using (DbCommand command = database.GetSqlStringCommand("select count(*) from pg_namespace where nspname = @schema"))
             {
-                command.Parameters.AddWithValue("schema", schema);
-                connection.Open();
-                if ((long)command.ExecuteScalar() == 0)
+                database.AddInParameter(command, "schema", DbType.String, schema);
+                if ((int)database.ExecuteScalar(command) == 0)
                     throw new InvalidOperationException("Nessuna connessione configurata per " + name);
             }
-            return (T)new Database(schema);
+            return (T)database;
         }
     }
 }
