@@ -219,6 +219,7 @@ namespace BelvaTro.Services.ServiceManager
                     }
                 }
                 myStream = (FileStream)sessionProps[updateName];
+                myStream.Seek(startPos, SeekOrigin.Begin);
 
                 ret = new PartialUpdate();
                 ret.IDPackUpdate = IDPackUpdate;

@@ -96,10 +96,11 @@ namespace BelvaTro.Tests
         }
 
         [Fact]
-        public void GetPartUpdateReadsConsecutiveChunksFromStartPos()
+        public void GetPartUpdateReadsEachChunkFromStartPos()
         {
             AddPackFile(1);
             Assert.Equal(new byte[] { 2, 3, 4, 5 }, manager.GetPartUpdate(sessionID, 1, 2, 4, Company).ByteArray);
+            Assert.Equal(new byte[] { 6, 7, 8, 9 }, manager.GetPartUpdate(sessionID, 1, 6, 4, Company).ByteArray);
             Assert.Equal(new byte[] { 6, 7, 8, 9 }, manager.GetPartUpdate(sessionID, 1, 6, 4, Company).ByteArray);
         }
 
