@@ -288,29 +288,27 @@ namespace BelvaTro.Services.ServiceManager
                     }
                 }
 
-                // Cancellazione del pack se è stato specificato un percorso
-                if (packName.Trim() != "")
+                // Chiusura dello stream della sessione e cancellazione del pack se è stato specificato un percorso
+                try
                 {
-                    try
+                    string sessionID = SessionManager.GetIncomingSessionID();
+                    Dictionary<string, object> sessionProps = SessionManager.GetInstance().GetProperties(sessionID);
+                    string updateName = "update" + sessionID + update;
+                    if (sessionProps.ContainsKey(updateName))
                     {
-                        string sessionID = SessionManager.GetIncomingSessionID();
-                        Dictionary<string, object> sessionProps = SessionManager.GetInstance().GetProperties(sessionID);
-                        string updateName = "update" + sessionID + update;
-                        if (sessionProps.ContainsKey(updateName))
-                        {
-                            FileStream myStream = (FileStream)sessionProps[updateName];
-                            myStream.Dispose();
-                            sessionProps.Remove(updateName);
-                        }
+                        FileStream myStream = (FileStream)sessionProps[updateName];
+                        myStream.Dispose();
+                        File.Delete(myStream.Name);
+                        sessionProps.Remove(updateName);
+                    }
 
-                        if (File.Exists(packName))
-                            File.Delete(packName);
-                    }
-                    catch (Exception exc)
-                    {
-                        Logger.Error("Errore durante la chiusura dello stream per la cancellazione del file " + packName);
-                        Logger.Error(exc);
-                    }
+                    if (File.Exists(packName))
+                        File.Delete(packName);
+                }
+                catch (Exception exc)
+                {
+                    Logger.Error("Errore durante la chiusura dello stream per la cancellazione del file " + packName);
+                    Logger.Error(exc);
                 }
 
                 //elimina il record dalla tabella di condivisione
@@ -368,29 +366,27 @@ namespace BelvaTro.Services.ServiceManager
                     }
                 }
 
-                // Cancellazione del pack se è stato specificato un percorso
-                if (packName.Trim() != "")
+                // Chiusura dello stream della sessione e cancellazione del pack se è stato specificato un percorso
+                try
                 {
-                    try
+                    string sessionID = SessionManager.GetIncomingSessionID();
+                    Dictionary<string, object> sessionProps = SessionManager.GetInstance().GetProperties(sessionID);
+                    string updateName = "update" + sessionID + update;
+                    if (sessionProps.ContainsKey(updateName))
                     {
-                        string sessionID = SessionManager.GetIncomingSessionID();
-                        Dictionary<string, object> sessionProps = SessionManager.GetInstance().GetProperties(sessionID);
-                        string updateName = "update" + sessionID + update;
-                        if (sessionProps.ContainsKey(updateName))
-                        {
-                            FileStream myStream = (FileStream)sessionProps[updateName];
-                            myStream.Dispose();
-                            sessionProps.Remove(updateName);
-                        }
+                        FileStream myStream = (FileStream)sessionProps[updateName];
+                        myStream.Dispose();
+                        File.Delete(myStream.Name);
+                        sessionProps.Remove(updateName);
+                    }
 
-                        if (File.Exists(packName))
-                            File.Delete(packName);
-                    }
-                    catch (Exception exc)
-                    {
-                        Logger.Error("Errore durante la chiusura dello stream per la scrittura della data errore " + packName + ": " + exc.Message);
-                        Logger.Error(exc);
-                    }
+                    if (File.Exists(packName))
+                        File.Delete(packName);
+                }
+                catch (Exception exc)
+                {
+                    Logger.Error("Errore durante la chiusura dello stream per la scrittura della data errore " + packName + ": " + exc.Message);
+                    Logger.Error(exc);
                 }
             }
             catch (Exception exc)
