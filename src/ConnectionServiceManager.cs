@@ -106,7 +106,7 @@ namespace BelvaTro.Services.ServiceManager
 
             // The add-on type is worked out from the company name alone and only selects
             // ServerCode below.
-            AddOnType AddOnType = Utils.GetAddOnType(azienda);
+            AddOnType addOnType = Utils.GetAddOnType(azienda);
             DBConfiguration ret = null;
             try
             {
@@ -136,7 +136,7 @@ namespace BelvaTro.Services.ServiceManager
                     ret.CodCliente = registrationData.Codice;
                     ret.DescrizioneCliente = registrationData.Descrizione;
                     ret.DescrizioneBreveCliente = registrationData.DescrizioneBreve;
-                    if (AddOnType == AddOnType.SuitCRM)
+                    if (addOnType == AddOnType.SuitCRM)
                     {
                         // Fixed server codes: 100000000 for SuitCRM, 200000000 for every other
                         // add-on type.
@@ -176,7 +176,7 @@ namespace BelvaTro.Services.ServiceManager
                     {
                         // Only the exact string "Y" counts as true. NULL, "N", lowercase "y" and
                         // any other value give false.
-                        ret.AccettaDati = (dr["AccettaDati"] != DBNull.Value && dr["AccettaDati"].Equals("Y")) ? true : false;
+                        ret.AccettaDati = dr["AccettaDati"] != DBNull.Value && dr["AccettaDati"].Equals("Y");
                     }
                     catch (Exception)
                     {
@@ -265,8 +265,7 @@ namespace BelvaTro.Services.ServiceManager
 
                     // Runs while the first reader is still open. It uses a separate command, so
                     // the connection must allow this or be pooled separately.
-                    int idIntercompany = this.GetIDIntercompany(ret.Magazzino, ret.Azienda);
-                    ret.IDIntercompany = idIntercompany;
+                    ret.IDIntercompany = this.GetIDIntercompany(ret.Magazzino, ret.Azienda);
 
 
                     #region MCE
