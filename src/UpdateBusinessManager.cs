@@ -176,12 +176,12 @@ namespace BelvaTro.Services.ServiceManager
                                 fileName + " non trovato");
                         }
 
-                        FileStream myStream1 = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read);
-                        myStream1.Position = 0;
-                        myStream1.Flush();
-                        myStream1.Seek(startPos, SeekOrigin.Begin);
+                        FileStream packStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read);
+                        packStream.Position = 0;
+                        packStream.Flush();
+                        packStream.Seek(startPos, SeekOrigin.Begin);
 
-                        sessionProps.Add(updateName, myStream1);
+                        sessionProps.Add(updateName, packStream);
                     }
                     else
                     {
@@ -199,16 +199,16 @@ namespace BelvaTro.Services.ServiceManager
                         string pathZipFile = Path.Combine(pathDirectory, updateName + ".zip");
 
                         File.Delete(pathZipFile);
-                        byte[] bloob;
+                        byte[] blob;
                         using (DbCommand blobCmd = db.GetSqlStringCommand(command))
                         {
                             db.AddInParameter(blobCmd, "idpack", DbType.Int32, IDPackUpdate);
                             db.AddInParameter(blobCmd, "soaid", DbType.Int32, SOAID);
-                            bloob = (byte[])db.ExecuteScalar(blobCmd);
+                            blob = (byte[])db.ExecuteScalar(blobCmd);
                         }
 
                         FileStream FileWrite = new FileStream(pathZipFile, FileMode.OpenOrCreate);
-                        FileWrite.Write(bloob, 0, bloob.Length);
+                        FileWrite.Write(blob, 0, blob.Length);
                         FileWrite.Position = 0;
                         FileWrite.Flush();
                         FileWrite.Seek(startPos, SeekOrigin.Begin);
