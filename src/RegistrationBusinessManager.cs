@@ -191,7 +191,6 @@ namespace BelvaTro.Services.ServiceManager
 
             XmlDocument doc = ClientFileManager.GetInstance().GetXML();
 
-            XmlElement documentElement = doc.DocumentElement;
             XmlNodeList users = doc.GetElementsByTagName("client");
             foreach (XmlNode user in users)
             {
@@ -214,7 +213,6 @@ namespace BelvaTro.Services.ServiceManager
 
             XmlDocument doc = ClientFileManager.GetInstance().GetXML();
 
-            XmlElement documentElement = doc.DocumentElement;
             XmlNodeList users = doc.GetElementsByTagName("client");
             foreach (XmlNode user in users)
             {
